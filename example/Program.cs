@@ -16,14 +16,7 @@ namespace Evtebex.DevicePlatform.Example
 
         public static void Main()
         {
-            var methods = typeof(ZcGpioRegistration).Assembly.GetTypes()
-                .SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
-            foreach (var method in methods)
-            {
-                if (method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == RuntimeInitializeLoadType.BeforeSceneLoad)
-                    method.Invoke(null, null);
-            }
-
+            RunBeforeSceneLoadMethods();
             string line;
             while ((line = Console.ReadLine()) != null)
                 Console.WriteLine(Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
@@ -53,6 +46,20 @@ namespace Evtebex.DevicePlatform.Example
                     return "ok";
                 default:
                     return Usage;
+            }
+        }
+
+        /// <summary>
+        /// Runs every static BeforeSceneLoad method of the plug-in, as the Unity player does at start.
+        /// </summary>
+        public static void RunBeforeSceneLoadMethods()
+        {
+            var methods = typeof(ZcGpioRegistration).Assembly.GetTypes()
+                .SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
+            foreach (var method in methods)
+            {
+                if (method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == RuntimeInitializeLoadType.BeforeSceneLoad)
+                    method.Invoke(null, null);
             }
         }
 

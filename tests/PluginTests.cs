@@ -1,12 +1,11 @@
 /*
- * Tests the plug-in as Unity joins it: its BeforeSceneLoad methods run by reflection, then the
- * registered controller and provider on the board stand-in. The controller's rules use a fake
- * adapter. Tests run one at a time, because the plug-in's state is static.
+ * Tests the plug-in as Unity joins it: its BeforeSceneLoad methods run as the example starts
+ * them, then the registered controller and provider on the board stand-in. The controller's rules
+ * use a fake adapter. Tests run one at a time, because the plug-in's state is static.
  */
 using System;
-using System.Linq;
-using System.Reflection;
 using Evtebex.DevicePlatform;
+using Evtebex.DevicePlatform.Example;
 using Evtebex.DevicePlatform.ZC;
 using UnityEngine;
 using Xunit;
@@ -26,10 +25,7 @@ namespace Evtebex.DevicePlatform.Tests
         private static IGpioController Load(RuntimePlatform platform)
         {
             Application.platform = platform;
-            foreach (var method in typeof(ZcGpioRegistration).Assembly.GetTypes()
-                .SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.NonPublic))
-                .Where(method => method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == RuntimeInitializeLoadType.BeforeSceneLoad))
-                method.Invoke(null, null);
+            Program.RunBeforeSceneLoadMethods();
             return GpioManager.Controller;
         }
 
